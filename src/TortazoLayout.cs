@@ -215,7 +215,7 @@ public class TortazoLayout : TortazoComponent {
 
 	public void UpdateLayoutGroup(TortazoLayoutGroup.ViewLayoutGroup newLayoutGroup) {
 		runtimeLayoutGroup = newLayoutGroup;
-		visible = runtimeLayoutGroup == TortazoLayoutGroup.ViewLayoutGroup.Undefined || runtimeLayoutGroup == newLayoutGroup;
+		visible = viewLayoutGroup == TortazoLayoutGroup.ViewLayoutGroup.Undefined || viewLayoutGroup == newLayoutGroup;
 	}
 
 	/// <summary>
@@ -559,7 +559,7 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMin = alignRightWith.offsetMin;
 			float myMaxWidth = (alignRightWith.anchorMax.x * canvasWidth) + otherOffsetMax.x - (mine.anchorMax.x * canvasWidth);
 			TortazoLayout elso = alignRightWith.gameObject.GetComponent<TortazoLayout>();
-			myMaxWidth += (marginRight * canvasWidth / 100.0f);
+			myMaxWidth -= (marginRight * canvasWidth / 100.0f);
 			float delta = myMaxWidth - mine.offsetMax.x;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeWidthOnGlue, PositionChange.Max,
 				myMaxWidth, mine.offsetMax.y, mine.anchoredPosition.x + delta, mine.anchoredPosition.y);
@@ -623,7 +623,7 @@ public class TortazoLayout : TortazoComponent {
 
 		if (newBottomPos >= 0) {
 			float newBottomPosY = (newBottomPos * canvasHeight / 100.0f) - (mine.anchorMin.y * canvasHeight);
-			newBottomPosY -= (marginTop * canvasHeight / 100.0f);
+			newBottomPosY += (marginBottom * canvasHeight / 100.0f);
 			float delta = newBottomPosY - mine.offsetMin.y;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, PositionChange.AnchoredPosition,
 				mine.anchoredPosition.x, mine.anchoredPosition.y + delta);
