@@ -68,8 +68,8 @@ foreach (float left in new[] { 0f, 0.5f }) {
 // The game script's part: lay every element out, then print where each one landed.
 LayoutDictionary templates = new LayoutDictionary();
 void Layout() {
-	Console.WriteLine("Screen {0} x {1}, {2}", Screen.width, Screen.height, Util.GetPerceivedOrientation());
 	ScreenOrientation orientation = Util.GetPerceivedOrientation();
+	Console.WriteLine("Screen {0} x {1}, {2}", Screen.width, Screen.height, orientation);
 	foreach (TortazoLayout element in elements) {
 		element.UpdateLayoutGroup();
 		element.ReloadElementConfig();

@@ -53,12 +53,8 @@ namespace UnityEngine {
 	public class PropertyAttribute : Attribute {
 	}
 
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : PropertyAttribute {
-		public readonly string header;
-
 		public HeaderAttribute(string header) {
-			this.header = header;
 		}
 	}
 }
