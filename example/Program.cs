@@ -77,11 +77,12 @@ void Layout() {
 			element.ApplyLayoutNow(ref templates);
 		}
 	}
-	foreach (TortazoLayout element in elements.FindAll(e => e.useTemplate)) {
+	List<TortazoLayout> templated = elements.FindAll(e => e.useTemplate);
+	foreach (TortazoLayout element in templated) {
 		while (element.ApplyTemplated(true, ref templates, orientation)) {
 		}
 	}
-	foreach (TortazoLayout element in elements.FindAll(e => e.useTemplate)) {
+	foreach (TortazoLayout element in templated) {
 		element.ApplyTemplated(false, ref templates, orientation);
 	}
 	foreach (TortazoLayout element in elements) {
