@@ -479,9 +479,9 @@ public class TortazoLayout : TortazoComponent {
 			// This is the other element's bottom edge (its anchorMin line plus offsetMin.y),
 			// measured from my top anchor line, so my top edge sits against its bottom edge.
 			float myMaxHeight = (glueTopElement.anchorMin.y * canvasHeight) + otherOffsetMin.y - (mine.anchorMax.y * canvasHeight);
-			TortazoLayout elso = glueTopElement.gameObject.GetComponent<TortazoLayout>();
+			TortazoLayout otherLayout = glueTopElement.gameObject.GetComponent<TortazoLayout>();
 			// Both elements' facing margins add up. An element without a TortazoLayout adds 0.
-			int otherMarginBottom = elso == null ? 0 : elso.marginBottom;
+			int otherMarginBottom = otherLayout == null ? 0 : otherLayout.marginBottom;
 			myMaxHeight -= ((marginTop + otherMarginBottom) * canvasHeight / 100.0f);
 			float delta = myMaxHeight - mine.offsetMax.y;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeHeightOnGlue, PositionChange.Max,
@@ -490,7 +490,6 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMax = alignTopWith.offsetMax;
 			otherOffsetMin = alignTopWith.offsetMin;
 			float myMaxHeight = (alignTopWith.anchorMax.y * canvasHeight) + otherOffsetMax.y - (mine.anchorMax.y * canvasHeight);
-			TortazoLayout elso = alignTopWith.gameObject.GetComponent<TortazoLayout>();
 			myMaxHeight -= (marginTop * canvasHeight / 100.0f);
 			float delta = myMaxHeight - mine.offsetMax.y;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeHeightOnGlue, PositionChange.Max,
@@ -511,8 +510,8 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMin = glueBottomElement.offsetMin;
 			// This is the other element's top edge, so my bottom edge sits on top of it.
 			float myMinHeight = (glueBottomElement.anchorMax.y * canvasHeight) + otherOffsetMax.y - (mine.anchorMin.y * canvasHeight);
-			TortazoLayout elso = glueBottomElement.gameObject.GetComponent<TortazoLayout>();
-			int otherMarginTop = elso == null ? 0 : elso.marginTop;
+			TortazoLayout otherLayout = glueBottomElement.gameObject.GetComponent<TortazoLayout>();
+			int otherMarginTop = otherLayout == null ? 0 : otherLayout.marginTop;
 			myMinHeight += ((marginBottom + otherMarginTop) * canvasHeight / 100.0f);
 			float delta = myMinHeight - mine.offsetMin.y;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeHeightOnGlue, PositionChange.Min,
@@ -521,7 +520,6 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMax = alignBottomWith.offsetMax;
 			otherOffsetMin = alignBottomWith.offsetMin;
 			float myMinHeight = (alignBottomWith.anchorMin.y * canvasHeight) + otherOffsetMin.y - (mine.anchorMin.y * canvasHeight);
-			TortazoLayout elso = alignBottomWith.gameObject.GetComponent<TortazoLayout>();
 			myMinHeight += (marginBottom * canvasHeight / 100.0f);
 			float delta = myMinHeight - mine.offsetMin.y;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeHeightOnGlue, PositionChange.Min,
@@ -544,8 +542,8 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMin = glueRightElement.offsetMin;
 			// This is the other element's left edge, which my right edge is glued against.
 			float myMaxWidth = (glueRightElement.anchorMin.x * canvasWidth) + otherOffsetMin.x - (mine.anchorMax.x * canvasWidth);
-			TortazoLayout elso = glueRightElement.gameObject.GetComponent<TortazoLayout>();
-			int otherMarginLeft = elso == null ? 0 : elso.marginLeft;
+			TortazoLayout otherLayout = glueRightElement.gameObject.GetComponent<TortazoLayout>();
+			int otherMarginLeft = otherLayout == null ? 0 : otherLayout.marginLeft;
 			myMaxWidth -= ((marginRight + otherMarginLeft) * canvasWidth / 100.0f);
 			float delta = myMaxWidth - mine.offsetMax.x;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeWidthOnGlue, PositionChange.Max,
@@ -558,7 +556,6 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMax = alignRightWith.offsetMax;
 			otherOffsetMin = alignRightWith.offsetMin;
 			float myMaxWidth = (alignRightWith.anchorMax.x * canvasWidth) + otherOffsetMax.x - (mine.anchorMax.x * canvasWidth);
-			TortazoLayout elso = alignRightWith.gameObject.GetComponent<TortazoLayout>();
 			myMaxWidth -= (marginRight * canvasWidth / 100.0f);
 			float delta = myMaxWidth - mine.offsetMax.x;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeWidthOnGlue, PositionChange.Max,
@@ -585,8 +582,8 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMin = glueLeftElement.offsetMin;
 			// This is the other element's right edge, which my left edge is glued against.
 			float myMinWidth = (glueLeftElement.anchorMax.x * canvasWidth) + otherOffsetMax.x - (mine.anchorMin.x * canvasWidth);
-			TortazoLayout elso = glueLeftElement.gameObject.GetComponent<TortazoLayout>();
-			int otherMarginRight = elso == null ? 0 : elso.marginRight;
+			TortazoLayout otherLayout = glueLeftElement.gameObject.GetComponent<TortazoLayout>();
+			int otherMarginRight = otherLayout == null ? 0 : otherLayout.marginRight;
 			myMinWidth += ((marginLeft + otherMarginRight) * canvasWidth / 100.0f);
 			float delta = myMinWidth - mine.offsetMin.x;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeWidthOnGlue, PositionChange.Min,
@@ -599,7 +596,6 @@ public class TortazoLayout : TortazoComponent {
 			otherOffsetMax = alignLeftWith.offsetMax;
 			otherOffsetMin = alignLeftWith.offsetMin;
 			float myMinWidth = (alignLeftWith.anchorMin.x * canvasWidth) + otherOffsetMin.x - (mine.anchorMin.x * canvasWidth);
-			TortazoLayout elso = alignLeftWith.gameObject.GetComponent<TortazoLayout>();
 			myMinWidth += (marginLeft * canvasWidth / 100.0f);
 			float delta = myMinWidth - mine.offsetMin.x;
 			layoutChanged |= CheckNewLayoutValues(ref layoutDictionary, ref mine, delta, resizeWidthOnGlue, PositionChange.Min,
