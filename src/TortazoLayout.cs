@@ -427,7 +427,7 @@ public class TortazoLayout : TortazoComponent {
 			if (rt != null) {
 				// Position is set first. The anchors and offsets that follow then determine the
 				// final rect.
-				rt.position = new Vector3(lt.rt.position.x, lt.rt.position.y, lt.rt.position.z);
+				rt.position = lt.rt.position;
 				rt.anchorMin = lt.rt.anchorMin;
 				rt.anchorMax = lt.rt.anchorMax;
 				rt.anchoredPosition = lt.rt.anchoredPosition;
@@ -680,9 +680,8 @@ public class LayoutTemplate {
 		this.rt = rt;
 	}
 
-	public string ToString() {
-		string ret = string.Format("X:{0:0.0} Y:{1:0.0}", rt.position.x, rt.position.y);
-		return ret;
+	public override string ToString() {
+		return string.Format("X:{0:0.0} Y:{1:0.0}", rt.position.x, rt.position.y);
 	}
 }
 
